@@ -30,6 +30,7 @@ namespace Example
         private static int Prepare(string plugin, string archive, string version)
         {
             var type = Assembly.LoadFrom(plugin).GetTypes().First(t => IdOf(t) != null);
+            var id = IdOf(type);
             var prerequisite = (PrerequisiteBase)Activator.CreateInstance(type);
             var property = TypeDescriptor.GetProperties(prerequisite)["VersionRequired"];
             property.SetValue(prerequisite, property.Converter.ConvertFromString(version));
@@ -37,9 +38,9 @@ namespace Example
             var xml = new XmlDocument();
             using (var writer = xml.CreateNavigator().AppendChild())
                 new XmlSerializer(type).Serialize(writer, prerequisite);
-            Configure(prerequisite, IdOf(type).Id, xml, Directory.CreateDirectory(archive).FullName);
+            Configure(prerequisite, id.Id, xml, Directory.CreateDirectory(archive).FullName);
             prerequisite.Prepare();
-            Console.WriteLine(IdOf(type).Name);
+            Console.WriteLine(id.Name);
             Console.WriteLine(prerequisite.Name);
             return 0;
         }
@@ -49,12 +50,13 @@ namespace Example
         /// </summary>
         private static int Check(string archive)
         {
+            var types = Directory.GetFiles(archive, "*.dll").SelectMany(dll => Assembly.LoadFrom(dll).GetTypes())
+                .Where(t => IdOf(t) != null).ToList();
             var completed = true;
             foreach (var file in Directory.GetFiles(archive, "*.sspf"))
             {
                 var id = Path.GetFileNameWithoutExtension(file);
-                var type = Directory.GetFiles(archive, "*.dll").SelectMany(dll => Assembly.LoadFrom(dll).GetTypes())
-                    .First(t => IdOf(t) != null && IdOf(t).Id == id);
+                var type = types.First(t => IdOf(t).Id == id);
                 var xml = new XmlDocument();
                 xml.Load(file);
                 PrerequisiteBase prerequisite;
