@@ -70,7 +70,7 @@ namespace Hr
         {
             get
             {
-                RegistryKey subKey = Registry.LocalMachine.OpenSubKey(@"Software\Netsis");
+                using RegistryKey subKey = Registry.LocalMachine.OpenSubKey(@"Software\Netsis");
                 // A missing Netsis key yields one empty name, so the array below still gets one
                 // slot.
                 string[] subKeyNames1 = subKey != null ? subKey.GetSubKeyNames() : new string[] { string.Empty };
@@ -82,14 +82,14 @@ namespace Hr
                 {
                     for (int index = 0; index < subKeyNames1.Length; ++index)
                     {
-                        RegistryKey registryKey1 = subKey.OpenSubKey(subKeyNames1[index]);
+                        using RegistryKey registryKey1 = subKey.OpenSubKey(subKeyNames1[index]);
                         if (registryKey1 != null)
                         {
                             bool flag = registryKey1.GetSubKeyNames().Where(t => t.Equals("Personel", System.StringComparison.InvariantCultureIgnoreCase)).Count() > 0;
                             if (!flag)
                                 continue;
 
-                            RegistryKey registryKey2 = registryKey1.OpenSubKey("Personel");
+                            using RegistryKey registryKey2 = registryKey1.OpenSubKey("Personel");
                             if (registryKey2 == null)
                                 continue;
                             // The empty default keeps ToString from failing when the value is
@@ -105,9 +105,9 @@ namespace Hr
                 switch (VersionRequired)
                 {
                     case HrVersion.Hr50:
-                        // Matching is exact and case-sensitive on the subkey name. Only a "5.0"
-                        // entry passes, so a machine with just "9.0" reports Failed.
-                        if (!(((IEnumerable<string>)array).Contains("5.0")))
+                        // Matching is exact and case-sensitive on the subkey name. The required
+                        // version or any newer one passes.
+                        if (!(((IEnumerable<string>)array).Contains("5.0") || ((IEnumerable<string>)array).Contains("7.0") || ((IEnumerable<string>)array).Contains("8.0") || ((IEnumerable<string>)array).Contains("9.0")))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             // Only this case uses Min_Hr_Version; the other versions use
@@ -123,7 +123,7 @@ namespace Hr
                             string.Format("Netsis Personel {0}", ((IEnumerable<string>)array).Contains("9.0") ? "9.0" : (((IEnumerable<string>)array).Contains("8.0") ? "8.0" : (((IEnumerable<string>)array).Contains("7.0") ? "7.0" : "5.0"))));
                         break;
                     case HrVersion.Hr70:
-                        if (!((IEnumerable<string>) array).Contains("7.0"))
+                        if (!(((IEnumerable<string>) array).Contains("7.0") || ((IEnumerable<string>)array).Contains("8.0") || ((IEnumerable<string>)array).Contains("9.0")))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Min_Required_Version"),
@@ -135,7 +135,7 @@ namespace Hr
                             string.Format("Netsis Personel {0}", ((IEnumerable<string>)array).Contains("9.0") ? "9.0" : (((IEnumerable<string>)array).Contains("8.0") ? "8.0" : "7.0")));
                         break;
                     case HrVersion.Hr80:
-                        if (!((IEnumerable<string>) array).Contains("8.0"))
+                        if (!(((IEnumerable<string>) array).Contains("8.0") || ((IEnumerable<string>)array).Contains("9.0")))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Min_Required_Version"),

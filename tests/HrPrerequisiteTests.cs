@@ -39,20 +39,23 @@ namespace Hr.Tests
         }
 
         [Fact]
-        public void Status_CountsOnlyVersionsWithAProgramDizini()
+        public void Status_CountsVersionsWithAProgramDizini_TheRequiredOneOrNewer()
         {
             Register("7.0", @"C:\Netsis");
-            Register("9.0", @"C:\Netsis9");
             Register("8.0", "");
-            Register("5.0", null);
+            Register("9.0", null);
 
-            var status = Create(HrVersion.Hr70).Status;
-            Assert.Equal(PrerequisiteStatusType.Completed, status.Type);
-            Assert.Equal("Netsis Personel 9.0 is already installed on this computer.", status.Description);
-            status = Create(HrVersion.Hr80).Status;
+            var status = Create(HrVersion.Hr80).Status;
             Assert.Equal(PrerequisiteStatusType.Failed, status.Type);
             Assert.Equal("This program requires at least Netsis Personel 8.0.", status.Description);
-            Assert.Equal(PrerequisiteStatusType.Failed, Create(HrVersion.Hr50).Status.Type);
+            Assert.Equal(PrerequisiteStatusType.Failed, Create(HrVersion.Hr90).Status.Type);
+            Assert.Equal(PrerequisiteStatusType.Completed, Create(HrVersion.Hr50).Status.Type);
+
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Netsis\7.0");
+            Register("9.0", @"C:\Netsis9");
+            status = Create(HrVersion.Hr70).Status;
+            Assert.Equal(PrerequisiteStatusType.Completed, status.Type);
+            Assert.Equal("Netsis Personel 9.0 is already installed on this computer.", status.Description);
 
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\Netsis");
             Assert.Equal(PrerequisiteStatusType.Failed, Create(HrVersion.Hr70).Status.Type);
