@@ -17,7 +17,7 @@ namespace Hr
     [PrerequisiteId("hr", "Netsis Personel Kurulumu")]
     public class HrPrerequisite : PrerequisiteBase
     {
-        [TypeConverter(typeof (DescriptionAttributeEnumTypeConverter_MvcVersion))]
+        [TypeConverter(typeof (DescriptionAttributeEnumTypeConverter_HrVersion))]
         [Category("Check")]
         [Description("Version of Netsis Personel to check for.")]
         public HrVersion VersionRequired { get; set; }
@@ -188,9 +188,9 @@ namespace Hr
         /// A parameterless subclass closed over HrVersion, named by the TypeConverter on
         /// VersionRequired.
         /// </summary>
-        private class DescriptionAttributeEnumTypeConverter_MvcVersion : DescriptionAttributeEnumTypeConverter<HrVersion>
+        private class DescriptionAttributeEnumTypeConverter_HrVersion : DescriptionAttributeEnumTypeConverter<HrVersion>
         {
-            public DescriptionAttributeEnumTypeConverter_MvcVersion() : base() { }
+            public DescriptionAttributeEnumTypeConverter_HrVersion() : base() { }
         }
     }
 }
