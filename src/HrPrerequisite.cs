@@ -70,33 +70,32 @@ namespace Hr
         {
             get
             {
-                using RegistryKey subKey = Registry.LocalMachine.OpenSubKey(@"Software\Netsis");
+                using RegistryKey netsisKey = Registry.LocalMachine.OpenSubKey(@"Software\Netsis");
                 // A missing Netsis key yields one empty name, so the array below still gets one
                 // slot.
-                string[] subKeyNames1 = subKey != null ? subKey.GetSubKeyNames() : new string[] { string.Empty };
+                string[] versionKeyNames = netsisKey != null ? netsisKey.GetSubKeyNames() : new string[] { string.Empty };
                 // Holds at least one slot. A slot stays null unless that version's subkey has a
                 // Personel key with a non-empty ProgramDizini, and slot indexes match
-                // subKeyNames1.
-                string[] array = new string[subKeyNames1.Length != 0 ? subKeyNames1.Length : 1];
-                if (subKey != null)
+                // versionKeyNames.
+                string[] installedVersions = new string[versionKeyNames.Length != 0 ? versionKeyNames.Length : 1];
+                if (netsisKey != null)
                 {
-                    for (int index = 0; index < subKeyNames1.Length; ++index)
+                    for (int index = 0; index < versionKeyNames.Length; ++index)
                     {
-                        using RegistryKey registryKey1 = subKey.OpenSubKey(subKeyNames1[index]);
-                        if (registryKey1 != null)
+                        using RegistryKey versionKey = netsisKey.OpenSubKey(versionKeyNames[index]);
+                        if (versionKey != null)
                         {
-                            bool flag = registryKey1.GetSubKeyNames().Where(t => t.Equals("Personel", System.StringComparison.InvariantCultureIgnoreCase)).Count() > 0;
-                            if (!flag)
+                            if (!(versionKey.GetSubKeyNames().Where(t => t.Equals("Personel", StringComparison.InvariantCultureIgnoreCase)).Count() > 0))
                                 continue;
 
-                            using RegistryKey registryKey2 = registryKey1.OpenSubKey("Personel");
-                            if (registryKey2 == null)
+                            using RegistryKey personelKey = versionKey.OpenSubKey("Personel");
+                            if (personelKey == null)
                                 continue;
                             // The empty default keeps ToString from failing when the value is
                             // absent.
-                            string str = registryKey2.GetValue("ProgramDizini", string.Empty).ToString();
-                            if (!string.IsNullOrEmpty(str))
-                                array[index] = subKeyNames1[index];
+                            string programDizini = personelKey.GetValue("ProgramDizini", string.Empty).ToString();
+                            if (!string.IsNullOrEmpty(programDizini))
+                                installedVersions[index] = versionKeyNames[index];
                         }
                     }
                 }
@@ -107,7 +106,7 @@ namespace Hr
                     case HrVersion.Hr50:
                         // Matching is exact and case-sensitive on the subkey name. The required
                         // version or any newer one passes.
-                        if (!(((IEnumerable<string>)array).Contains("5.0") || ((IEnumerable<string>)array).Contains("7.0") || ((IEnumerable<string>)array).Contains("8.0") || ((IEnumerable<string>)array).Contains("9.0")))
+                        if (!(((IEnumerable<string>)installedVersions).Contains("5.0") || ((IEnumerable<string>)installedVersions).Contains("7.0") || ((IEnumerable<string>)installedVersions).Contains("8.0") || ((IEnumerable<string>)installedVersions).Contains("9.0")))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             // Only this case uses Min_Hr_Version; the other versions use
@@ -120,10 +119,10 @@ namespace Hr
                         // Reports the highest version found among 9.0, 8.0 and 7.0, falling back
                         // to the required 5.0.
                         prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Hr_AlreadyInstalled"),
-                            string.Format("Netsis Personel {0}", ((IEnumerable<string>)array).Contains("9.0") ? "9.0" : (((IEnumerable<string>)array).Contains("8.0") ? "8.0" : (((IEnumerable<string>)array).Contains("7.0") ? "7.0" : "5.0"))));
+                            string.Format("Netsis Personel {0}", ((IEnumerable<string>)installedVersions).Contains("9.0") ? "9.0" : (((IEnumerable<string>)installedVersions).Contains("8.0") ? "8.0" : (((IEnumerable<string>)installedVersions).Contains("7.0") ? "7.0" : "5.0"))));
                         break;
                     case HrVersion.Hr70:
-                        if (!(((IEnumerable<string>) array).Contains("7.0") || ((IEnumerable<string>)array).Contains("8.0") || ((IEnumerable<string>)array).Contains("9.0")))
+                        if (!(((IEnumerable<string>) installedVersions).Contains("7.0") || ((IEnumerable<string>)installedVersions).Contains("8.0") || ((IEnumerable<string>)installedVersions).Contains("9.0")))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Min_Required_Version"),
@@ -132,10 +131,10 @@ namespace Hr
                         }
                         prerequisiteStatus.Type = PrerequisiteStatusType.Completed;
                         prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Hr_AlreadyInstalled"),
-                            string.Format("Netsis Personel {0}", ((IEnumerable<string>)array).Contains("9.0") ? "9.0" : (((IEnumerable<string>)array).Contains("8.0") ? "8.0" : "7.0")));
+                            string.Format("Netsis Personel {0}", ((IEnumerable<string>)installedVersions).Contains("9.0") ? "9.0" : (((IEnumerable<string>)installedVersions).Contains("8.0") ? "8.0" : "7.0")));
                         break;
                     case HrVersion.Hr80:
-                        if (!(((IEnumerable<string>) array).Contains("8.0") || ((IEnumerable<string>)array).Contains("9.0")))
+                        if (!(((IEnumerable<string>) installedVersions).Contains("8.0") || ((IEnumerable<string>)installedVersions).Contains("9.0")))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Min_Required_Version"),
@@ -144,10 +143,10 @@ namespace Hr
                         }
                         prerequisiteStatus.Type = PrerequisiteStatusType.Completed;
                         prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Hr_AlreadyInstalled"),
-                            string.Format("Netsis Personel {0}", ((IEnumerable<string>)array).Contains("9.0") ? "9.0" : "8.0"));
+                            string.Format("Netsis Personel {0}", ((IEnumerable<string>)installedVersions).Contains("9.0") ? "9.0" : "8.0"));
                         break;
                     case HrVersion.Hr90:
-                        if (!((IEnumerable<string>) array).Contains("9.0"))
+                        if (!((IEnumerable<string>) installedVersions).Contains("9.0"))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Min_Required_Version"),
