@@ -29,7 +29,6 @@ namespace Hr
         private Dictionary<HrVersion, string> _versionNames = new Dictionary<HrVersion, string>();
 
         public HrPrerequisite()
-            : base()
         {
             _versionNames.Add(HrVersion.Hr50, "Netsis Personel 5.0");
             _versionNames.Add(HrVersion.Hr70, "Netsis Personel 7.0");
@@ -106,7 +105,7 @@ namespace Hr
                     case HrVersion.Hr50:
                         // Matching is exact and case-sensitive on the subkey name. The required
                         // version or any newer one passes.
-                        if (!(((IEnumerable<string>)installedVersions).Contains("5.0") || ((IEnumerable<string>)installedVersions).Contains("7.0") || ((IEnumerable<string>)installedVersions).Contains("8.0") || ((IEnumerable<string>)installedVersions).Contains("9.0")))
+                        if (!(installedVersions.Contains("5.0") || installedVersions.Contains("7.0") || installedVersions.Contains("8.0") || installedVersions.Contains("9.0")))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             // Only this case uses Min_Hr_Version; the other versions use
@@ -119,10 +118,10 @@ namespace Hr
                         // Reports the highest version found among 9.0, 8.0 and 7.0, falling back
                         // to the required 5.0.
                         prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Hr_AlreadyInstalled"),
-                            string.Format("Netsis Personel {0}", ((IEnumerable<string>)installedVersions).Contains("9.0") ? "9.0" : (((IEnumerable<string>)installedVersions).Contains("8.0") ? "8.0" : (((IEnumerable<string>)installedVersions).Contains("7.0") ? "7.0" : "5.0"))));
+                            string.Format("Netsis Personel {0}", installedVersions.Contains("9.0") ? "9.0" : (installedVersions.Contains("8.0") ? "8.0" : (installedVersions.Contains("7.0") ? "7.0" : "5.0"))));
                         break;
                     case HrVersion.Hr70:
-                        if (!(((IEnumerable<string>) installedVersions).Contains("7.0") || ((IEnumerable<string>)installedVersions).Contains("8.0") || ((IEnumerable<string>)installedVersions).Contains("9.0")))
+                        if (!(installedVersions.Contains("7.0") || installedVersions.Contains("8.0") || installedVersions.Contains("9.0")))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Min_Required_Version"),
@@ -131,10 +130,10 @@ namespace Hr
                         }
                         prerequisiteStatus.Type = PrerequisiteStatusType.Completed;
                         prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Hr_AlreadyInstalled"),
-                            string.Format("Netsis Personel {0}", ((IEnumerable<string>)installedVersions).Contains("9.0") ? "9.0" : (((IEnumerable<string>)installedVersions).Contains("8.0") ? "8.0" : "7.0")));
+                            string.Format("Netsis Personel {0}", installedVersions.Contains("9.0") ? "9.0" : (installedVersions.Contains("8.0") ? "8.0" : "7.0")));
                         break;
                     case HrVersion.Hr80:
-                        if (!(((IEnumerable<string>) installedVersions).Contains("8.0") || ((IEnumerable<string>)installedVersions).Contains("9.0")))
+                        if (!(installedVersions.Contains("8.0") || installedVersions.Contains("9.0")))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Min_Required_Version"),
@@ -143,10 +142,10 @@ namespace Hr
                         }
                         prerequisiteStatus.Type = PrerequisiteStatusType.Completed;
                         prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Hr_AlreadyInstalled"),
-                            string.Format("Netsis Personel {0}", ((IEnumerable<string>)installedVersions).Contains("9.0") ? "9.0" : "8.0"));
+                            string.Format("Netsis Personel {0}", installedVersions.Contains("9.0") ? "9.0" : "8.0"));
                         break;
                     case HrVersion.Hr90:
-                        if (!((IEnumerable<string>) installedVersions).Contains("9.0"))
+                        if (!installedVersions.Contains("9.0"))
                         {
                             prerequisiteStatus.Type = PrerequisiteStatusType.Failed;
                             prerequisiteStatus.Description = string.Format(Configuration.GetTranslationOrDefault("Min_Required_Version"),
@@ -161,8 +160,8 @@ namespace Hr
             }
         }
 
-        [System.ComponentModel.Browsable(false)]
-        public override System.Collections.Generic.IDictionary<string, string> TranslatableStrings
+        [Browsable(false)]
+        public override IDictionary<string, string> TranslatableStrings
         {
             get
             {
@@ -189,7 +188,7 @@ namespace Hr
         /// </summary>
         private class DescriptionAttributeEnumTypeConverter_HrVersion : DescriptionAttributeEnumTypeConverter<HrVersion>
         {
-            public DescriptionAttributeEnumTypeConverter_HrVersion() : base() { }
+            public DescriptionAttributeEnumTypeConverter_HrVersion() { }
         }
     }
 }
